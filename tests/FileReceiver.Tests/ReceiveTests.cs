@@ -1,0 +1,88 @@
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using Xunit;
+
+namespace FileReceiver.Tests
+{
+    public class ReceiveTests : Ui
+    {
+        [Fact]
+        public void StartMakesTheRadioDiscoverableListensAndShowsTheDefaultFolder()
+        {
+            Start(null);
+
+            Assert.Equal(Color.Green, Label("Статус BT: Discoverable").ForeColor);
+            Assert.True(Menu("Bluetooth видим для других").Checked);
+            Assert.Equal(Form.SaveTo, Label(@"\Storage Card\My Documents\").Text);
+            Assert.True(Listening(BluetoothPort));
+        }
+
+        [Fact]
+        public void RadioMenuSetsTheModeChecksAndStatus()
+        {
+            Start(null);
+
+            Menu("Bluetooth выключен").PerformClick();
+            Assert.Equal(Color.Red, Label("Статус BT: PowerOff").ForeColor);
+            Assert.True(Menu("Bluetooth выключен").Checked);
+            Assert.False(Menu("Bluetooth выключен").Enabled);
+
+            Menu("Bluetooth включен").PerformClick();
+            Assert.Equal(Color.Blue, Label("Статус BT: Connectable").ForeColor);
+            Assert.True(Menu("Bluetooth включен").Checked);
+            Assert.False(Menu("Bluetooth выключен").Checked);
+            Assert.True(Menu("Bluetooth выключен").Enabled);
+
+            Menu("Bluetooth видим для других").PerformClick();
+            Assert.Equal(Color.Green, Label("Статус BT: Discoverable").ForeColor);
+            Assert.True(Menu("Bluetooth видим для других").Checked);
+            Assert.False(Menu("Bluetooth включен").Checked);
+        }
+
+        [Fact]
+        public void BluetoothFileIsAskedAboutAndSavedOnlyOnYesAndABadNameIsSkipped()
+        {
+            Start(null);
+            string inbox = Directory.CreateDirectory(Path.Combine(Folder, "in")).FullName;
+            Form.SaveTo = inbox + "/";
+
+            Send(BluetoothPort, "photo.jpg");
+            Assert.Equal("Вы получили файл photo.jpg. Вы хотите его сохранить?", Answer("Yes"));
+            WaitFor(Path.Combine(inbox, "photo.jpg"));
+            Assert.Equal("content of photo.jpg", File.ReadAllText(Path.Combine(inbox, "photo.jpg")));
+
+            Send(BluetoothPort, "refused.txt");
+            Answer("No");
+            Send(BluetoothPort, "dots.txt", "..");
+            Send(BluetoothPort, "next.txt");
+            Assert.Contains("next.txt", Answer("Yes"));
+            WaitFor(Path.Combine(inbox, "next.txt"));
+            Assert.Equal(new[] { "next.txt", "photo.jpg" }, Directory.GetFiles(inbox).Select(Path.GetFileName).OrderBy(n => n));
+        }
+
+        [Fact]
+        public void ExitAsksAndStopsListeningOnlyOnYesAndClosingStopsToo()
+        {
+            Start(null);
+            MenuItem exit = Menu("Выход");
+
+            Task<string> no = Task.Run(() => Answer("No"));
+            exit.PerformClick();
+            Assert.StartsWith("Если вы закроете это приложение", no.Result);
+            Assert.True(Listening(BluetoothPort));
+
+            Task<string> yes = Task.Run(() => Answer("Yes"));
+            exit.PerformClick();
+            yes.Wait();
+            Assert.False(Listening(BluetoothPort));
+
+            Dispose();
+            Start(null).Show();
+            Form.Close();
+            Assert.False(Listening(BluetoothPort));
+        }
+    }
+}
