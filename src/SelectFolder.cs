@@ -35,7 +35,7 @@ namespace moBlueCF1RUS
             this.main = main;
 
             // Must be set before InitializeComponent, which loads the bitmaps from AppDir.
-            AppDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName) + "\\";
+            AppDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName) + Path.DirectorySeparatorChar;
 
 			InitializeComponent();
             // Replaces the "Storage Card" item added by InitializeComponent.

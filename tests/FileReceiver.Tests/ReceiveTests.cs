@@ -77,6 +77,7 @@ namespace FileReceiver.Tests
             Task<string> yes = Task.Run(() => Answer("Yes"));
             exit.PerformClick();
             yes.Wait();
+            Application.DoEvents(); // takes the quit message that Exit left for this thread's next loop
             Assert.False(Listening(BluetoothPort));
 
             Dispose();
