@@ -29,6 +29,8 @@ namespace moBlueCF1RUS
 		private MenuItem menuItem3;
 		private MenuItem menuItem4;
         MenuItem menuItem5;
+        private MenuItem menuItem6;
+        private MenuItem menuItem7;
         Listener listener;
         private Label label2;
         private Label label3;
@@ -187,6 +189,8 @@ namespace moBlueCF1RUS
             this.menuItem3 = new MenuItem();
             this.menuItem4 = new MenuItem();
             this.menuItem5 = new MenuItem();
+            this.menuItem6 = new MenuItem();
+            this.menuItem7 = new MenuItem();
             this.pictureBox1 = new PictureBox();
             this.label1 = new Label();
             this.imageList1 = new ImageList();
@@ -204,6 +208,8 @@ namespace moBlueCF1RUS
             this.menuItem2.MenuItems.Add(this.menuItem3);
             this.menuItem2.MenuItems.Add(this.menuItem4);
             this.menuItem2.MenuItems.Add(this.menuItem5);
+            this.menuItem2.MenuItems.Add(this.menuItem6);
+            this.menuItem2.MenuItems.Add(this.menuItem7);
             this.menuItem2.Text = "Bluetooth";
             this.menuItem3.Text = "Bluetooth выключен";
             this.menuItem3.Click += new EventHandler(this.menuItem3_Click);
@@ -211,6 +217,10 @@ namespace moBlueCF1RUS
             this.menuItem4.Click += new EventHandler(this.menuItem4_Click);
             this.menuItem5.Text = "Bluetooth включен";
             this.menuItem5.Click += new EventHandler(this.menuItem5_Click);
+            this.menuItem6.Text = "IrDA включен";
+            this.menuItem6.Click += new EventHandler(this.menuItem6_Click);
+            this.menuItem7.Text = "IrDA выключен";
+            this.menuItem7.Click += new EventHandler(this.menuItem7_Click);
             
             this.pictureBox1.Location = new Point(212, 3);
             this.pictureBox1.Size = new Size(25, 32);

@@ -64,6 +64,23 @@ namespace FileReceiver.Tests
         }
 
         [Fact]
+        public void IrdaSavesWithoutAskingOnceBluetoothIsOffUntilStopped()
+        {
+            Start(null);
+            string inbox = Directory.CreateDirectory(Path.Combine(Folder, "in")).FullName + "/";
+            Form.SaveTo = inbox;
+
+            Menu("IrDA включен").PerformClick();
+            Menu("Bluetooth выключен").PerformClick();
+            Send(IrdaPort, "beam.txt");
+            WaitFor(inbox + "beam.txt");
+            Assert.Equal("content of beam.txt", File.ReadAllText(inbox + "beam.txt"));
+
+            Menu("IrDA выключен").PerformClick();
+            Assert.False(Listening(IrdaPort));
+        }
+
+        [Fact]
         public void ExitAsksAndStopsListeningOnlyOnYesAndClosingStopsToo()
         {
             Start(null);
