@@ -45,36 +45,32 @@ namespace FileReceiver.Tests
         [Fact]
         public void BluetoothFileIsAskedAboutAndSavedOnlyOnYesAndABadNameIsSkipped()
         {
-            Start(null);
-            string inbox = Directory.CreateDirectory(Path.Combine(Folder, "in")).FullName;
-            Form.SaveTo = inbox + "/";
+            Start(null).SaveTo = Folder;
 
             Send(BluetoothPort, "photo.jpg");
             Assert.Equal("Вы получили файл photo.jpg. Вы хотите его сохранить?", Answer("Yes"));
-            WaitFor(Path.Combine(inbox, "photo.jpg"));
-            Assert.Equal("content of photo.jpg", File.ReadAllText(Path.Combine(inbox, "photo.jpg")));
+            WaitFor(Folder + "photo.jpg");
+            Assert.Equal("content of photo.jpg", File.ReadAllText(Folder + "photo.jpg"));
 
             Send(BluetoothPort, "refused.txt");
             Answer("No");
             Send(BluetoothPort, "dots.txt", "..");
             Send(BluetoothPort, "next.txt");
             Assert.Contains("next.txt", Answer("Yes"));
-            WaitFor(Path.Combine(inbox, "next.txt"));
-            Assert.Equal(new[] { "next.txt", "photo.jpg" }, Directory.GetFiles(inbox).Select(Path.GetFileName).OrderBy(n => n));
+            WaitFor(Folder + "next.txt");
+            Assert.Equal(new[] { "next.txt", "photo.jpg" }, Directory.GetFiles(Folder).Select(Path.GetFileName).OrderBy(n => n));
         }
 
         [Fact]
         public void IrdaSavesWithoutAskingOnceBluetoothIsOffUntilStopped()
         {
-            Start(null);
-            string inbox = Directory.CreateDirectory(Path.Combine(Folder, "in")).FullName + "/";
-            Form.SaveTo = inbox;
+            Start(null).SaveTo = Folder;
 
             Menu("IrDA включен").PerformClick();
             Menu("Bluetooth выключен").PerformClick();
             Send(IrdaPort, "beam.txt");
-            WaitFor(inbox + "beam.txt");
-            Assert.Equal("content of beam.txt", File.ReadAllText(inbox + "beam.txt"));
+            WaitFor(Folder + "beam.txt");
+            Assert.Equal("content of beam.txt", File.ReadAllText(Folder + "beam.txt"));
 
             Menu("IrDA выключен").PerformClick();
             Assert.False(Listening(IrdaPort));
@@ -97,7 +93,6 @@ namespace FileReceiver.Tests
             Application.DoEvents(); // takes the quit message that Exit left for this thread's next loop
             Assert.False(Listening(BluetoothPort));
 
-            Dispose();
             Start(null).Show();
             Form.Close();
             Assert.False(Listening(BluetoothPort));

@@ -34,7 +34,7 @@ namespace FileReceiver.Tests
         [Fact]
         public void ChooseTakesTheBrowsedFolderAfterGoingDownAndUpAndShowsItsEnd()
         {
-            Directory.CreateDirectory(Path.Combine(Folder, "a"));
+            Directory.CreateDirectory(Folder + "a");
             string[] steps = Folder.Trim('/').Split('/');
             Start(null);
 
@@ -64,14 +64,14 @@ namespace FileReceiver.Tests
         [Fact]
         public void RememberedFolderIsShownAtStartAndReceivesTheFiles()
         {
-            string inbox = Directory.CreateDirectory(Path.Combine(Folder, "in")).FullName + "/";
-            Start(inbox);
-            Assert.Equal(inbox, Label(inbox).Text);
+            Start(Folder);
+            Assert.Equal(Folder, Form.SaveTo);
+            Assert.Equal(Folder, Label(Folder).Text);
 
             Send(BluetoothPort, "photo.jpg");
             Answer("Yes");
-            WaitFor(inbox + "photo.jpg");
-            Assert.True(File.Exists(inbox + "photo.jpg"));
+            WaitFor(Folder + "photo.jpg");
+            Assert.True(File.Exists(Folder + "photo.jpg"));
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -21,7 +22,7 @@ namespace FileReceiver.Tests
     {
         private static int nextPort = 6610;
         protected readonly int BluetoothPort = nextPort++, IrdaPort = nextPort++;
-        protected readonly string Folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+        protected readonly string Folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName + "/";
         protected static readonly string Settings = Path.Combine(Path.GetDirectoryName(typeof(Form1).Assembly.Location), "moBlue.conf");
         protected Form1 Form;
 
@@ -50,15 +51,16 @@ namespace FileReceiver.Tests
         }
 
         /// <summary>
-        /// Sends a file from Folder as a phone does; remoteName sets the name it is sent under.
+        /// Sends a file from Folder's "out" as a phone does; remoteName sets the name it is sent under.
         /// obexftp exits with 255 even when the file went through, so its output is read instead.
         /// </summary>
         protected void Send(int port, string file, string remoteName = null)
         {
-            File.WriteAllText(Path.Combine(Folder, file), "content of " + file);
+            string outbox = Directory.CreateDirectory(Folder + "out").FullName;
+            File.WriteAllText(Path.Combine(outbox, file), "content of " + file);
             string rename = remoteName == null ? "" : "-o \"" + remoteName + "\" ";
             ProcessStartInfo info = new ProcessStartInfo("obexftp", "-n 127.0.0.1 -B " + port + " -U none -H -S " + rename + "-p " + file);
-            info.WorkingDirectory = Folder;
+            info.WorkingDirectory = outbox;
             info.UseShellExecute = false;
             info.RedirectStandardOutput = true;
             info.RedirectStandardError = true;
@@ -74,10 +76,10 @@ namespace FileReceiver.Tests
         {
             try
             {
-                new System.Net.Sockets.TcpClient("127.0.0.1", port).Close();
+                new TcpClient("127.0.0.1", port).Close();
                 return true;
             }
-            catch (System.Net.Sockets.SocketException)
+            catch (SocketException)
             {
                 return false;
             }
@@ -123,7 +125,8 @@ namespace FileReceiver.Tests
         }
 
         /// <summary>
-        /// Stops both listeners so that the receive thread ends, and closes any box left open.
+        /// Stops both listeners so that the receive thread ends, removes the test's folder and
+        /// closes any box left open.
         /// </summary>
         public void Dispose()
         {
@@ -133,6 +136,7 @@ namespace FileReceiver.Tests
                 listener.listenerBT.Stop();
                 listener.listenerIR.Stop();
             }
+            Directory.Delete(Folder, true);
             foreach (Form open in Application.OpenForms.Cast<Form>().ToArray())
                 open.BeginInvoke(new MethodInvoker(open.Close));
         }
