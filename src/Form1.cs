@@ -111,11 +111,14 @@ namespace moBlueCF1RUS
 		}
 
         /// <summary>
-        /// Stopping the Bluetooth listener ends the receive loop in Listener, which checks
-        /// IsListening. Closing itself is never cancelled.
+        /// Stopping both listeners ends the receive loops in Listener, which check IsListening.
+        /// Closing itself is never cancelled.
         /// </summary>
         void Form1_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
+            if (listener.listenerIR.IsListening)
+                listener.listenerIR.Stop();
+
             if (listener.listenerBT.IsListening)
             {
                 listener.listenerBT.Stop();
@@ -317,7 +320,7 @@ namespace moBlueCF1RUS
 
 		private void menuItem1_Click(object sender, System.EventArgs e)
 		{
-            // The default button is No. The listener is stopped before exit so the receive loop
+            // The default button is No. The listeners are stopped before exit so the receive loops
             // can end.
             if (MessageBox.Show("Если вы закроете это приложение, то вы не сможете получать файлы. Вы уверенны?", "moBlue - Выход", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) == DialogResult.Yes)
 			{
@@ -326,6 +329,8 @@ namespace moBlueCF1RUS
                     listener.listenerBT.Stop();
                     listener.listenerBT.Close();
                 }
+                if (listener.listenerIR.IsListening)
+                    listener.listenerIR.Stop();
 
                 Application.Exit();
 			}

@@ -42,8 +42,9 @@ namespace moBlueCF1RUS
             ObexListenerRequest request;
             string Filename;
 
-            // Runs until the listener stops or any exception occurs. Control then falls through to
-            // the IrDA loop, which runs only if that listener was started.
+            // Runs until the listener stops; a request that fails is dropped and the next one
+            // awaited. Control then falls through to the IrDA loop, which runs only if that
+            // listener was started.
             while (listenerBT.IsListening)
             {
                 try
@@ -68,7 +69,7 @@ namespace moBlueCF1RUS
                 }
                 catch (Exception)
                 {
-                    break;
+                    continue;
                 }
             }
 
@@ -89,7 +90,7 @@ namespace moBlueCF1RUS
                 }
                 catch (Exception)
                 {
-                    return;
+                    continue;
                 }
 
             }

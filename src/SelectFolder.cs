@@ -201,7 +201,8 @@ namespace moBlueCF1RUS
             }
 
 
-            string item = listView1.Items[SelectedIndex].Text;
+            // Nothing selected counts as "..", so the folder being browsed is the result.
+            string item = SelectedIndex == -1 ? ".." : listView1.Items[SelectedIndex].Text;
 
             // Image 0 marks folders, which excludes the ".." entry (image 2).
             if (!(item == "..") && Directory.Exists(dir + item) && listView1.Items[SelectedIndex].ImageIndex == 0)
@@ -228,7 +229,8 @@ namespace moBlueCF1RUS
         }
 
         /// <summary>
-        /// Enter only navigates: ".." goes up and a folder goes down. The dialog stays open.
+        /// Enter only navigates: ".." goes up and a folder goes down. The dialog stays open, and
+        /// with nothing selected Enter does nothing.
         /// </summary>
         private void SelectFolder_KeyDown(object sender, KeyEventArgs e)
         {
@@ -242,6 +244,8 @@ namespace moBlueCF1RUS
                         SelectedIndex = i;
                         break;
                     }
+                if (SelectedIndex == -1)
+                    return;
 
                 var item = listView1.Items[SelectedIndex].Text;
                 if (item == "..")

@@ -43,7 +43,7 @@ namespace FileReceiver.Tests
         }
 
         [Fact]
-        public void BluetoothFileIsAskedAboutAndSavedOnlyOnYesAndABadNameIsSkipped()
+        public void BluetoothFileIsAskedAboutAndSavedOnlyOnYesAndABadNameOrAFailedWriteIsSkipped()
         {
             Start(null).SaveTo = Folder;
 
@@ -51,6 +51,10 @@ namespace FileReceiver.Tests
             Assert.Equal("Вы получили файл photo.jpg. Вы хотите его сохранить?", Answer("Yes"));
             WaitFor(Folder + "photo.jpg");
             Assert.Equal("content of photo.jpg", File.ReadAllText(Folder + "photo.jpg"));
+
+            Directory.CreateDirectory(Folder + "taken.txt"); // a folder of that name: the write fails
+            Send(BluetoothPort, "taken.txt");
+            Answer("Yes");
 
             Send(BluetoothPort, "refused.txt");
             Answer("No");
@@ -62,12 +66,14 @@ namespace FileReceiver.Tests
         }
 
         [Fact]
-        public void IrdaSavesWithoutAskingOnceBluetoothIsOffUntilStopped()
+        public void IrdaSavesWithoutAskingOnceBluetoothIsOffPastAFailedWriteUntilStopped()
         {
             Start(null).SaveTo = Folder;
 
             Menu("IrDA включен").PerformClick();
             Menu("Bluetooth выключен").PerformClick();
+            Directory.CreateDirectory(Folder + "taken.txt"); // the write fails, and the next file still comes
+            Send(IrdaPort, "taken.txt");
             Send(IrdaPort, "beam.txt");
             WaitFor(Folder + "beam.txt");
             Assert.Equal("content of beam.txt", File.ReadAllText(Folder + "beam.txt"));
@@ -77,10 +83,11 @@ namespace FileReceiver.Tests
         }
 
         [Fact]
-        public void ExitAsksAndStopsListeningOnlyOnYesAndClosingStopsToo()
+        public void ExitAsksAndStopsBothListenersOnlyOnYesAndClosingStopsThemToo()
         {
             Start(null);
             MenuItem exit = Menu("Выход");
+            Menu("IrDA включен").PerformClick();
 
             Task<string> no = Task.Run(() => Answer("No"));
             exit.PerformClick();
@@ -92,10 +99,13 @@ namespace FileReceiver.Tests
             yes.Wait();
             Application.DoEvents(); // takes the quit message that Exit left for this thread's next loop
             Assert.False(Listening(BluetoothPort));
+            Assert.False(Listening(IrdaPort));
 
             Start(null).Show();
+            Menu("IrDA включен").PerformClick();
             Form.Close();
             Assert.False(Listening(BluetoothPort));
+            Assert.False(Listening(IrdaPort));
         }
     }
 }

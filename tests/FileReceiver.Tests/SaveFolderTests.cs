@@ -10,22 +10,30 @@ namespace FileReceiver.Tests
     public class SaveFolderTests : Ui
     {
         /// <summary>
-        /// Selects each named item of the open folder dialog's list and presses Enter on it, then
-        /// clicks the dialog's menu item ("Выбрать" or "Отмена").
+        /// Selects each named item of the open folder dialog's list (none for a name no item has)
+        /// and presses Enter on it, then clicks the dialog's menu item ("Выбрать" or "Отмена").
         /// </summary>
         private void Browse(string[] names, string menu)
         {
             Task<bool> dialog = Task.Run(() => OnForm(f => f is SelectFolder, f =>
             {
-                ListView list = f.Controls.OfType<ListView>().Single();
-                foreach (string name in names)
+                try
                 {
-                    foreach (ListViewItem item in list.Items)
-                        item.Selected = item.Text == name;
-                    PressEnter(list);
+                    ListView list = f.Controls.OfType<ListView>().Single();
+                    foreach (string name in names)
+                    {
+                        foreach (ListViewItem item in list.Items)
+                            item.Selected = item.Text == name;
+                        PressEnter(list);
+                    }
+                    f.Menu.MenuItems.Cast<MenuItem>().Single(m => m.Text == menu).PerformClick();
+                    return true;
                 }
-                f.Menu.MenuItems.Cast<MenuItem>().Single(m => m.Text == menu).PerformClick();
-                return true;
+                catch
+                {
+                    f.Close(); // else ShowDialog never returns and the test hangs
+                    throw;
+                }
             }));
             PressEnter(Form);
             Assert.True(dialog.Result);
@@ -38,7 +46,8 @@ namespace FileReceiver.Tests
             string[] steps = Folder.Trim('/').Split('/');
             Start(null);
 
-            Browse(steps.Concat(new[] { "a", "..", "a" }).ToArray(), "Выбрать");
+            // No item is named "": Enter with nothing selected stays in "a".
+            Browse(steps.Concat(new[] { "a", "", "..", "a" }).ToArray(), "Выбрать");
 
             string chosen = "\\" + string.Join("\\", steps) + "\\a\\";
             Assert.Equal(chosen, Form.SaveTo);
@@ -47,7 +56,7 @@ namespace FileReceiver.Tests
         }
 
         [Fact]
-        public void ChooseTakesTheSelectedFolderWholeAndCancelKeepsItButSavesSettings()
+        public void ChooseTakesTheSelectedFolderWholeOrWithNothingSelectedTheBrowsedOneAndCancelKeepsIt()
         {
             Start(null);
 
@@ -59,6 +68,9 @@ namespace FileReceiver.Tests
             Browse(new string[0], "Отмена");
             Assert.Equal(first, Form.SaveTo);
             Assert.Equal(first, File.ReadAllLines(Settings)[0]);
+
+            Browse(new[] { "" }, "Выбрать");
+            Assert.Equal("\\", Form.SaveTo);
         }
 
         [Fact]
