@@ -137,6 +137,7 @@ namespace moBlueCF1RUS
             // The separator sits under the title at y=37 and leaves a 3 px margin at each screen
             // edge.
             g.DrawLine(p, 3, 37, Screen.PrimaryScreen.Bounds.Width - 3, 37);
+            p.Dispose();
         }
 
         /// <summary>
@@ -380,8 +381,8 @@ namespace moBlueCF1RUS
 
         /// <summary>
         /// The settings file sits beside the executable module, and its first line is the save
-        /// folder. With no file, SaveTo keeps its default. An empty file makes ReadLine return
-        /// null, and SaveTo takes that value.
+        /// folder. With no file, or an empty one (ReadLine returns null), SaveTo keeps its
+        /// default.
         /// </summary>
         private void ReadSettings()
         {
@@ -393,7 +394,7 @@ namespace moBlueCF1RUS
                                                     GetModules()[0].FullyQualifiedName) +
                                                     "\\moBlue.conf");
 
-                SaveTo = sr.ReadLine();
+                SaveTo = sr.ReadLine() ?? SaveTo;
                 sr.Close();
             }
         }
