@@ -54,7 +54,7 @@ namespace moBlueCF1RUS
 
                     // The sender's URL is reduced to its last name component before being appended
                     // to SaveTo. A null name skips the request.
-                    Filename = GetLocalName(ObexUri.UnescapeDataString(request.RawUrl.TrimStart(new char[] { '/' })));
+                    Filename = GetLocalName(Uri.UnescapeDataString(request.RawUrl.TrimStart(new char[] { '/' })));
                     if (Filename == null)
                         continue;
 
@@ -80,7 +80,7 @@ namespace moBlueCF1RUS
                 {
                     context = listenerIR.GetContext();
                     request = context.Request;
-                    Filename = GetLocalName(ObexUri.UnescapeDataString(request.RawUrl.TrimStart(new char[] { '/' })));
+                    Filename = GetLocalName(Uri.UnescapeDataString(request.RawUrl.TrimStart(new char[] { '/' })));
                     if (Filename == null)
                         continue;
 

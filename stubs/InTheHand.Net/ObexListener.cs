@@ -104,12 +104,4 @@ namespace InTheHand.Net
             File.WriteAllBytes(fileName, body);
         }
     }
-
-    public class ObexUri
-    {
-        public static string UnescapeDataString(string stringToUnescape)
-        {
-            return Uri.UnescapeDataString(stringToUnescape);
-        }
-    }
 }
