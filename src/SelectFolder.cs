@@ -60,11 +60,11 @@ namespace moBlueCF1RUS
                 listView1.Items[0].ImageIndex = 2;            
             }
 
-            string[] qq = Directory.GetDirectories(path);
+            string[] folders = Directory.GetDirectories(path);
 
-            for (int i = 0; i < qq.Length; i++)
+            for (int i = 0; i < folders.Length; i++)
             {
-                listView1.Items.Add(new ListViewItem(Path.GetFileName(qq[i])));
+                listView1.Items.Add(new ListViewItem(Path.GetFileName(folders[i])));
                 listView1.Items[listView1.Items.Count - 1].ImageIndex = 0;
 
             }
@@ -77,9 +77,9 @@ namespace moBlueCF1RUS
         /// "\Storage Card\Music"; the last '\' is at index 13, giving "\Storage Card\". "\Storage
         /// Card\" gives "\".
         /// </summary>
-        public string GetFullPath2(string path)
+        public string GetParentPath(string path)
         {
-            var x = path.Length;
+            var length = path.Length;
             if (path.EndsWith("\\"))
                 path = path.Substring(0, path.Length - 1);
 
@@ -87,12 +87,11 @@ namespace moBlueCF1RUS
             {
                 if (path[i] != '\\') continue;
 
-                x = i + 1;
+                length = i + 1;
                 break;
             }
 
-            var result = path.Substring(0, x);
-            return result;
+            return path.Substring(0, length);
         }
 
 
@@ -250,7 +249,7 @@ namespace moBlueCF1RUS
                 var item = listView1.Items[SelectedIndex].Text;
                 if (item == "..")
                 {
-                    item = GetFullPath2(dir);
+                    item = GetParentPath(dir);
                     ReadDir(item);
                     return;
                 }
